@@ -9,6 +9,7 @@ using MinoTia.DllConfig;
 using MinoTia.EVS.CTSMAPI;
 using MinoTia.HL7.ITS;
 using Ironring.Management.MMC;
+using MenuItem = Ironring.Management.MMC.MenuItem;
 
 namespace MMCBulkImport
 {
@@ -231,7 +232,7 @@ namespace MMCBulkImport
             }
         }
 
-        private void OnDeleteEnd(object sender, CSDeleteEnded e)
+        internal void OnDeleteEnd(object sender, CSDeleteEnded e)
         {
             foreach (int rowID in e.deleted)
             {

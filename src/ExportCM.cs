@@ -18,8 +18,9 @@ namespace MMCBulkImport
         {
             if (!UtilCM.areCMloaded)
                 UtilCM.LoadCM();
+            if (UtilCM.codeMappings == null)
+                return new string[0];
 
-            // If LoadCM leaves codeMappings null, this line throws.
             string[] item = new string[UtilCM.codeMappings.Length];
             for (int i = 0; i < UtilCM.codeMappings.Length; i++)
             {
@@ -124,6 +125,7 @@ namespace MMCBulkImport
             {
                 buff = state.proxy.EndExportCMtoExcel(result);
                 System.IO.File.WriteAllBytes(state.fileName, buff);
+                UtilExportCMtoExcel.exported = true;
             }
             catch (Exception e)
             {
@@ -171,9 +173,6 @@ namespace MMCBulkImport
 
             _timer.Stop();
             UtilExportCMtoExcel.executing = false;
-            // exported is set to true even when the export fails, so a control opened later shows
-            // the bar as complete.
-            UtilExportCMtoExcel.exported = true;
         }
     }
 }

@@ -71,6 +71,7 @@ namespace MMCBulkImport
                 }
                 catch (Exception ex)
                 {
+                    deleteInProgress = false;
                     MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
@@ -85,6 +86,7 @@ namespace MMCBulkImport
             try
             {
                 state.proxy.EndDeleteCodeSystem(result);
+                state.node.OnDeleteEnd(state, new CSDeleteEnded(markedForDeletion));
             }
             catch (Exception ex)
             {

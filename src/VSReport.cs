@@ -11,7 +11,8 @@ namespace MMCBulkImport
 {
     /// <summary>
     /// State for value set work, shared across the process. One delete can run at a time;
-    /// deleteInProgress is the guard and is cleared only in OnDeleteEnd.
+    /// deleteInProgress is the guard and is cleared in OnDeleteEnd
+    /// or when the delete cannot start.
     /// </summary>
     public static class UtilVS
     {
@@ -64,13 +65,12 @@ namespace MMCBulkImport
                 try
                 {
                     deleteInProgress = true;
-                    // If the start call throws, deleteInProgress stays true because OnDeleteEnd
-                    // never runs, and later deletes are then refused.
                     proxy.BeginDeleteValueSet(vsID, OnDeleteEnd,
                                               new DeleteStateVS(vsID, proxy));
                 }
                 catch (Exception e)
                 {
+                    deleteInProgress = false;
                     MessageBox.Show(e.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
             }

@@ -1,0 +1,11 @@
+using System.Data;
+
+namespace MMCBulkImport
+{
+    public static class UtilImportCMfromXLS
+    {
+        internal static DataSet ds = null;
+        internal static string fileName = null;
+        internal static bool executing = false;
+    }
+}
