@@ -30,7 +30,6 @@ namespace Common
             this.bo = bo;
             Text = "Connection Configuration";
             ClientSize = new System.Drawing.Size(315, 140);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
             AcceptButton = _btnOK;
             CancelButton = _btnCancel;
             _txtServer.Text = bo.Server;

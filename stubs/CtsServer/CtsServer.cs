@@ -23,8 +23,7 @@ namespace CtsServer
     {
     }
 
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, IncludeExceptionDetailInFaults = true,
-        UseSynchronizationContext = false)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, IncludeExceptionDetailInFaults = true)]
     public class Server : ICTS
     {
         private readonly Dictionary<ImportType, DataTable> tables = new Dictionary<ImportType, DataTable>();
