@@ -8,8 +8,9 @@ namespace MMCBulkImport
     {
         public static readonly string DllPath = Path.GetDirectoryName(typeof(UtilBI).Assembly.Location);
         public static readonly string ConfigFile = Path.Combine(DllPath, UtilVS.DllName);
-        public static string ServiceEndpointServer = FirstEndpoint().Host;
-        public static int ServiceEndpointPort = FirstEndpoint().Port;
+        private static readonly Uri firstEndpoint = FirstEndpoint();
+        public static string ServiceEndpointServer = firstEndpoint.Host;
+        public static int ServiceEndpointPort = firstEndpoint.Port;
 
         private static XmlNodeList Endpoints(XmlDocument doc)
         {
