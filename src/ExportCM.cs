@@ -140,6 +140,7 @@ namespace MMCBulkImport
                                 {
                                     _progressBar.Value = 20;
                                     _timer.Stop();
+                                    _txtFile.Text = state.fileName;
                                 };
             try
             {
@@ -156,8 +157,6 @@ namespace MMCBulkImport
             }
 
             ReleaseResources(state);
-            // This line runs on the callback thread, not on the form's thread.
-            _txtFile.Text = state.fileName;
         }
 
         private void ReleaseResources(ExportState state)

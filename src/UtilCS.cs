@@ -72,6 +72,7 @@ namespace MMCBulkImport
                 catch (Exception ex)
                 {
                     deleteInProgress = false;
+                    proxy.Abort();
                     MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
@@ -93,7 +94,13 @@ namespace MMCBulkImport
                 MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             // The proxy is closed after the End call, whatever its outcome.
-            state.proxy.Close();
+            try
+            {
+                state.proxy.Close();
+            }
+            catch
+            {
+            }
 
             markedForDeletion = null;
             deleteInProgress = false;

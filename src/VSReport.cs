@@ -71,6 +71,7 @@ namespace MMCBulkImport
                 catch (Exception e)
                 {
                     deleteInProgress = false;
+                    proxy.Abort();
                     MessageBox.Show(e.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
             }
@@ -97,7 +98,13 @@ namespace MMCBulkImport
             deleteInProgress = false;
             markedForDeletion = null;
             // Clean up
-            state.proxy.Close();
+            try
+            {
+                state.proxy.Close();
+            }
+            catch
+            {
+            }
             areVSloaded = false;
             valueSets = null;
             LoadVS();
