@@ -113,12 +113,12 @@ namespace MMCBulkImport
 
     public class DeleteStateVS
     {
-        public List<ValueSetDescriptor> CodeSystemId;
+        public List<ValueSetDescriptor> ValueSets;
         public CTSValueSetProxy proxy;
 
         public DeleteStateVS(List<ValueSetDescriptor> id, CTSValueSetProxy proxy)
         {
-            CodeSystemId = id;
+            ValueSets = id;
             this.proxy = proxy;
         }
     }
