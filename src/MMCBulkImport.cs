@@ -203,7 +203,6 @@ namespace MMCBulkImport
          /// </summary>
          protected void RootNode_OnSetToolbar(object sender, NodeEventArgs args)
          {
-             BaseNode pNode = (BaseNode)sender;
              SetToolbarArgs setToolbarArgs = (SetToolbarArgs)args;
              if(setToolbarArgs.Toolbar==null)
                 return;
@@ -217,7 +216,6 @@ namespace MMCBulkImport
 
          protected void RootNode_OnToolbarCommand(object sender, NodeEventArgs args)
          {
-            BaseNode pNode = (BaseNode)sender;
             ToolbarCommandArgs toolbarCommandArgs = (ToolbarCommandArgs)args;            
             MessageBox.Show( String.Format( "Toolbar button ¹ {0} pressed!", Convert.ToString(toolbarCommandArgs.verb)), "Node_OnToolbarCommandEvent");
          }

@@ -78,7 +78,7 @@ namespace MMCBulkImport
             finally
             {
                 if (cfg != null)
-                    ((IDisposable) cfg).Dispose();
+                    cfg.Dispose();
             }
         }
 
